@@ -17,7 +17,7 @@ using EmbeddedResources;
 
 namespace tranpluspos
 {
-    public class tranposplus : BLL.BllDisposable
+    public partial class tranposplus : BLL.BllDisposable
     {
 
         #region List On Screen

@@ -26,7 +26,7 @@ namespace tranpluspos
                 // one.
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = loLdcommon.themessagetable[210141];
+                    loLdcommon.gcErrormessage = EmbeddedResources.StringTable.GetString(210141);
                     return false;
                 }
 
@@ -35,7 +35,7 @@ namespace tranpluspos
                 {
                     if (System.Environment.Is64BitProcess == false)
                     {
-                        loLdcommon.gcErrormessage = loLdcommon.themessagetable[153];
+                        loLdcommon.gcErrormessage = EmbeddedResources.StringTable.GetString(153);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -225,7 +225,7 @@ namespace tranpluspos
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace, @":\s*\w+\s(\d+)\s*").Index) > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(new string(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5).TakeWhile(char.IsDigit).ToArray()), out lnLinenumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error:" + ex.Message + Environment.NewLine +

@@ -13,7 +13,7 @@ using EmbeddedResources;
 
 namespace tranpluspos
 {
-    public class tranposplus : BLL.BllDisposable
+    public partial class tranposplus : BLL.BllDisposable
     {
         /// <summary>
         /// Builds the settlement-wise position file for one exchange, book type and settlement, and

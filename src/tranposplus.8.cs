@@ -13,7 +13,7 @@ namespace tranpluspos
     /// Closeout file builder for one exchange settlement. It relies on BllDisposable for its base
     /// disposal behaviour.
     /// </summary>
-    public class tranposplus : BLL.BllDisposable
+    public partial class tranposplus : BLL.BllDisposable
     {
         #region PS04 FILE GENERATION
 

@@ -3,8 +3,6 @@ using System.IO;
 using System.Web;
 using System.Text.RegularExpressions;
 using System.Data;
-using Bseloansproduction;
-using bselocking;
 using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
 using BLL;
@@ -99,6 +97,7 @@ namespace tranpluspos
                 };
                 foraclecommand.Parameters.Add(pc_parentbroker);
                 int recordsaffected = foraclecommand.ExecuteNonQuery();
+                loTrans1.Commit();
 
                 po_Firmnumber?.Dispose();
                 po_Firmnumber = null;

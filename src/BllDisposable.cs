@@ -1,0 +1,13 @@
+namespace BLL
+{
+    /// <summary>
+    /// Base class of the business-logic classes such as tranpluspos.tranposplus.
+    /// </summary>
+    public class BllDisposable
+    {
+        public BllDisposable()
+        {
+
+        }
+    }
+}
