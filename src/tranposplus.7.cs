@@ -591,7 +591,7 @@ namespace tranpluspos
                 {
                     if (Regex.Match(ex.StackTrace, "line [0-9]").Index > 0)
                     {
-                        string lcLinetext = ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 6));
+                        string lcLinetext = ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 5));
                         int.TryParse(new string(lcLinetext.TakeWhile(char.IsDigit).ToArray()), out lnErrorline);
                     }
                 }
