@@ -55,7 +55,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             if (CommandType == CommandType.StoredProcedure)
             {
-                return new List<string> { "CALL " + CommandText + "(" + string.Join(",", Parameters.Select((loParameter, lnI) => ":" + lnI)) + ")" };
+                return new List<string> { "CALL " + CommandText + "(" + string.Join(",", Parameters.Select(loParameter => ":" + loParameter.mcName)) + ")" };
             }
             Match loBlock = Regex.Match(CommandText, @"^\s*BEGIN\b(.*)\bEND\s*;\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!loBlock.Success)
@@ -75,7 +75,7 @@ namespace Oracle.ManagedDataAccess.Client
                 return lcSql;
             }
             Match loWhere = Regex.Match(lcSql.Substring(loUpdate.Length), @"\bWHERE\b", RegexOptions.IgnoreCase);
-            int lnEnd = loUpdate.Length + (loWhere.Success ? loWhere.Index : lcSql.Length - loUpdate.Length);
+            int lnEnd = loWhere.Success ? loUpdate.Length + loWhere.Index : lcSql.Length;
             string lcTargets = Regex.Replace(lcSql.Substring(loUpdate.Length, lnEnd - loUpdate.Length),
                 @"(^|,)(\s*)" + loUpdate.Groups[1].Value + @"\.(?=\w+\s*=)", "$1$2", RegexOptions.IgnoreCase);
             return lcSql.Substring(0, loUpdate.Length) + lcTargets + lcSql.Substring(lnEnd);
@@ -97,8 +97,7 @@ namespace Oracle.ManagedDataAccess.Client
                     return loMatch.Value;
                 }
                 string lcName = loMatch.Groups[1].Value;
-                OracleParameter loParameter = CommandType == CommandType.StoredProcedure ? Parameters[int.Parse(lcName)]
-                    : BindByName ? Parameters.First(loItem => string.Equals(loItem.mcName, lcName, StringComparison.OrdinalIgnoreCase))
+                OracleParameter loParameter = BindByName ? Parameters.First(loItem => string.Equals(loItem.mcName, lcName, StringComparison.OrdinalIgnoreCase))
                     : Parameters[lnPosition++];
                 // Each use gets a number of its own, so that PostgreSQL may give each its own type.
                 laBound.Add(loParameter);
