@@ -13,9 +13,7 @@ namespace tranpluspos
         {
             string lcSql = string.Empty;
             Oracle.ManagedDataAccess.Client.OracleCommand loCommand = loLdcommon.gcConn.CreateCommand();
-            // The transaction is started before the checks below so the catch block can roll it
-            // back. Early returns leave it uncommitted, and the connection is closed without it.
-            Oracle.ManagedDataAccess.Client.OracleTransaction loTran = loLdcommon.gcConn.BeginTransaction();
+            Oracle.ManagedDataAccess.Client.OracleTransaction loTran = null;
             try
             {
                 if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
@@ -23,6 +21,10 @@ namespace tranpluspos
                     loLdcommon.gcErrormessage = StringTable.GetString(1);
                     return null;
                 }
+                // The transaction is started once the connection is known to be open, before the
+                // checks below, so the catch block can roll it back. Early returns leave it
+                // uncommitted, and the connection is closed without it.
+                loTran = loLdcommon.gcConn.BeginTransaction();
                 // A 32-bit process on a 64-bit OS is refused. A 32-bit process on a 32-bit OS
                 // passes this check.
                 if (System.Environment.Is64BitOperatingSystem == true)
@@ -74,15 +76,15 @@ namespace tranpluspos
                     {
                         vetVvterminalid.Add(System.Convert.ToInt64(dtLot.Rows[i][StringTable.GetString(285574)]));
                         vetnVvtraceno.Add(System.Convert.ToInt64(dtLot.Rows[i][StringTable.GetString(285603)]));
-                        // The amount passes through Int64 before becoming a double. A non-integer
-                        // text value such as "12.5" makes Convert.ToInt64 throw.
-                        vetnVvamount.Add((double)System.Convert.ToInt64(dtLot.Rows[i][StringTable.GetString(285443)]));
+                        // The amount is read as a double, so a fractional value such as "12.5" is
+                        // kept.
+                        vetnVvamount.Add(System.Convert.ToDouble(dtLot.Rows[i][StringTable.GetString(285443)]));
                     }
                     else
                     {
                         vetVvterminalids.Add(System.Convert.ToInt64(dtLot.Rows[i][StringTable.GetString(285574)]));
                         vetnVvtracenos.Add(System.Convert.ToInt64(dtLot.Rows[i][StringTable.GetString(285603)]));
-                        vetnVvamounts.Add((double)System.Convert.ToInt64(dtLot.Rows[i][StringTable.GetString(285443)]));
+                        vetnVvamounts.Add(System.Convert.ToDouble(dtLot.Rows[i][StringTable.GetString(285443)]));
                     }
                     // np counts rows of both groups together. A batch of 50,000 rows is split
                     // between the two statements, e.g. 30,000 and 20,000.
@@ -228,12 +230,12 @@ namespace tranpluspos
                 int lnLine = 0;
                 // The line number is taken from the stack trace text. It is read as the digits
                 // starting 6 characters after the marker and stays 0 when the pattern is not
-                // found.
+                // found or no digits stand there.
                 if (System.Text.RegularExpressions.Regex.IsMatch(loEx.StackTrace, StringTable.GetString(109606)))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, StringTable.GetString(109606)).Index > 0)
                     {
-                        lnLine = System.Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(StringTable.GetString(109617), 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(StringTable.GetString(109617), 0) + 6), "^[0-9]+").Value, out lnLine);
                     }
                 }
                 loLdcommon.gcErrormessage = StringTable.GetString(109630) + loEx.Message + System.Environment.NewLine + StringTable.GetString(109677) + System.Reflection.MethodBase.GetCurrentMethod().Name + StringTable.GetString(109696) + lnLine.ToString();
@@ -253,10 +255,12 @@ namespace tranpluspos
             }
             finally
             {
-                // This runs even after the early returns, so moDataadapter and gcConn must be
-                // non-null on entry, or this block throws.
-                loLdcommon.moDataadapter.Dispose();
+                // This runs even after the early returns, so gcConn must be non-null on entry, or
+                // this block throws. A call made after an earlier one released the adapter finds
+                // moDataadapter null.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
+                loCommand?.Dispose();
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }

@@ -75,7 +75,7 @@ namespace tranpluspos
                 {
                     // With gnSubho == 1 the list is built from gaSubbranchho. An entry whose next
                     // element is blank closes the list and stops the loop, so trailing blank
-                    // entries are ignored.
+                    // entries are ignored; otherwise the last entry closes it.
                     if (loLdcommon.gnSubho == 1)
                     {
 
@@ -95,6 +95,10 @@ namespace tranpluspos
                                     lcSubbranchhocode = lcSubbranchhocode + StringTable.GetString(2297);
                                     break;
                                 }
+                            }
+                            else
+                            {
+                                lcSubbranchhocode = lcSubbranchhocode + StringTable.GetString(2297);
                             }
 
                         }
@@ -173,11 +177,13 @@ namespace tranpluspos
                     lcFilename = tcFilepath.Trim();
                 }
 
-                if (Directory.Exists(lcFilename) == false)
+                // The files are written to the CSVFile subfolder, which is made together with the
+                // base folder.
+                if (Directory.Exists(lcFilename + "\\CSVFile") == false)
                 {
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(lcFilename);
+                        DirectoryInfo di = Directory.CreateDirectory(lcFilename + "\\CSVFile");
                     }
                     catch (Exception ex)
                     {
@@ -368,9 +374,9 @@ namespace tranpluspos
                 {
                     if (tnSeperatefile == 0)
                     {
-                        // Files go under a CSVFile subfolder, which is not created here; only the
-                        // base folder is. The name is exchange_book_settlement[_client] plus a
-                        // suffix, for example NSE_FO_5_FinalFOC.csv.
+                        // Files go under the CSVFile subfolder made above. The name is
+                        // exchange_book_settlement[_client] plus a suffix, for example
+                        // NSE_FO_5_FinalFOC.csv.
                         lcOldfilename = lcFilename + "\\CSVFile\\" + tcExchangecode.Trim() + "_" +
                             tcBooktypecode.Trim() + "_" + tnSettlement.ToString() +
                             "_FinalFOC.csv";
@@ -421,9 +427,8 @@ namespace tranpluspos
                 string lcContract = Convert.ToString(loDtfocashsettle.Rows[loDtfocashsettle.Rows.Count - 1]["aclient2"]);
                 // Rows are walked from last to first, so the file name chosen before the loop uses
                 // the last row's aclient2 to match the first client written. lnSrno is incremented
-                // here and again after each written line, so serial numbers in the file step by
-                // two, for example 1, 3, 5.
-                for (int lki = loDtfocashsettle.Rows.Count - 1; lki >= 0; lki--, lnSrno++)
+                // after each written line, so serial numbers in the file run 1, 2, 3.
+                for (int lki = loDtfocashsettle.Rows.Count - 1; lki >= 0; lki--)
                 {
                     if (tnSeperatefile == 1)
                     {
@@ -756,9 +761,9 @@ namespace tranpluspos
             }
             finally
             {
-                // moDataadapter is null here if the method returned before any query was run, and
-                // Dispose would then throw from finally.
-                loLdcommon.moDataadapter.Dispose();
+                // moDataadapter is null here if the method returned before any query was run on a
+                // call after an earlier one released it.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -76,16 +76,22 @@ namespace tranpluspos
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcTemp = lcTemp + " ) ";
+                                        lcTemp1 = lcTemp1 + " ) ";
+                                    }
                                 }
                             }
                             else
                             {
-                                lcTemp = "Select branchcode from unique_branch where branchcode in ";
-                                lcTemp = lcTemp + " (select branchcode from  onlinelogin a where  firmnumber='" + loLdcommon.gcFirmnumber + "' and  LOGINUSERNAME = '" + loLdcommon.gcUserid + "'";
-                                lcTemp = lcTemp + " and head_ofc ='0' ";
-                                lcTemp1 = "SELECT A.BRANCHCODE FROM RETBRANCH_AUTH A WHERE A.BRANCHCODE IN";
-                                lcTemp1 = lcTemp1 + " (select branchcode from  onlinelogin a where  firmnumber='" + loLdcommon.gcFirmnumber + "' and  LOGINUSERNAME = '" + loLdcommon.gcUserid + "'";
-                                lcTemp1 = lcTemp1 + " and head_ofc ='0' ";
+                                // The login user name is bound as :tcUserid when the query is run.
+                                lcTemp = " and branchcode in (Select branchcode from unique_branch where branchcode in ";
+                                lcTemp = lcTemp + " (select branchcode from  onlinelogin a where  firmnumber='" + loLdcommon.gcFirmnumber + "' and  LOGINUSERNAME = :tcUserid";
+                                lcTemp = lcTemp + " and head_ofc ='0' )) ";
+                                lcTemp1 = " and a.BRANCHCODE in (SELECT A.BRANCHCODE FROM RETBRANCH_AUTH A WHERE A.BRANCHCODE IN";
+                                lcTemp1 = lcTemp1 + " (select branchcode from  onlinelogin a where  firmnumber='" + loLdcommon.gcFirmnumber + "' and  LOGINUSERNAME = :tcUserid";
+                                lcTemp1 = lcTemp1 + " and head_ofc ='0' )) ";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
@@ -93,6 +99,7 @@ namespace tranpluspos
                                 lcTemp2 = lcTemp2 + " and (BRANCHCODE = '0' or ";
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
+                                    lcTemp2 = lcTemp2 + " BRANCHCODE = ";
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
                                         lcTemp2 = lcTemp2 + "'[1]" + loLdcommon.gaSubbranchcode[i] + "'";
@@ -137,6 +144,10 @@ namespace tranpluspos
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcTemp2 = lcTemp2 + " ) ";
+                                    }
                                 }
                             }
                         }
@@ -174,6 +185,11 @@ namespace tranpluspos
                 lcSqlcommand = lcSqlcommand + StringTable.GetString(284523) + StringTable.GetString(58795) + StringTable.GetString(285361);
                 lcSqlcommand = lcSqlcommand + StringTable.GetString(285380) + StringTable.GetString(209978) + StringTable.GetString(285399);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                if (lcTemp.Contains(":tcUserid"))
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add("tcUserid", OracleDbType.Char).Value = loLdcommon.gcUserid;
+                }
                 loLdcommon.moDataadapter.Fill(loDatatable);
                 for (int lnCnt = loDatatable.Rows.Count - 1; lnCnt >= 0; lnCnt--)
                 {

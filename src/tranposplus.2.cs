@@ -106,19 +106,19 @@ namespace tranpluspos
                 {
                     if (tnAngleselection == 2)
                     {
-                        lcSubquery = lcSubquery + StringTable.GetString(210432) + tcStartclientcode + StringTable.GetString(210485) + tcEndclientcode + StringTable.GetString(2174);
-                        lcSubserviceid = lcSubserviceid + StringTable.GetString(210540) + tcStartclientcode + StringTable.GetString(210589) + tcEndclientcode + StringTable.GetString(2174);
+                        lcSubquery = lcSubquery + StringTable.GetString(210432) + EscapeSqlLiteral(tcStartclientcode) + StringTable.GetString(210485) + EscapeSqlLiteral(tcEndclientcode) + StringTable.GetString(2174);
+                        lcSubserviceid = lcSubserviceid + StringTable.GetString(210540) + EscapeSqlLiteral(tcStartclientcode) + StringTable.GetString(210589) + EscapeSqlLiteral(tcEndclientcode) + StringTable.GetString(2174);
                     }
                     else
                     {
-                        lcSubquery = lcSubquery + StringTable.GetString(109711) + tcStartclientcode + StringTable.GetString(109760) + tcEndclientcode + StringTable.GetString(2174);
-                        lcSubserviceid = lcSubserviceid + StringTable.GetString(109811) + tcStartclientcode + StringTable.GetString(109856) + tcEndclientcode + StringTable.GetString(2174);
+                        lcSubquery = lcSubquery + StringTable.GetString(109711) + EscapeSqlLiteral(tcStartclientcode) + StringTable.GetString(109760) + EscapeSqlLiteral(tcEndclientcode) + StringTable.GetString(2174);
+                        lcSubserviceid = lcSubserviceid + StringTable.GetString(109811) + EscapeSqlLiteral(tcStartclientcode) + StringTable.GetString(109856) + EscapeSqlLiteral(tcEndclientcode) + StringTable.GetString(2174);
                     }
                 }
                 if (!string.IsNullOrEmpty(tcStartclientname) && !string.IsNullOrEmpty(tcEndclientname))
                 {
-                    lcSubquery = lcSubquery + StringTable.GetString(109903) + tcStartclientname + StringTable.GetString(109950) + tcEndclientname + StringTable.GetString(2174);
-                    lcSubserviceid = lcSubserviceid + StringTable.GetString(109903) + tcStartclientname + StringTable.GetString(109950) + tcEndclientname + StringTable.GetString(2174);
+                    lcSubquery = lcSubquery + StringTable.GetString(109903) + EscapeSqlLiteral(tcStartclientname) + StringTable.GetString(109950) + EscapeSqlLiteral(tcEndclientname) + StringTable.GetString(2174);
+                    lcSubserviceid = lcSubserviceid + StringTable.GetString(109903) + EscapeSqlLiteral(tcStartclientname) + StringTable.GetString(109950) + EscapeSqlLiteral(tcEndclientname) + StringTable.GetString(2174);
                 }
 
                 loDatatable = new System.Data.DataTable();
@@ -146,6 +146,7 @@ namespace tranpluspos
                                     {
                                         case 1:
                                         case 3:
+                                        default:
                                             {
                                                 lcBranchquery = lcBranchquery + StringTable.GetString(2143) + loLdcommon.gaSubbranchho[lnI] + StringTable.GetString(2174);
                                                 lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2179) + loLdcommon.gaSubbranchho[lnI] + StringTable.GetString(2174);
@@ -179,6 +180,11 @@ namespace tranpluspos
                                         }
 
                                     }
+                                    else
+                                    {
+                                        lcBranchquery = lcBranchquery + StringTable.GetString(2297);
+                                        lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2297);
+                                    }
 
                                 }
                             }
@@ -188,12 +194,13 @@ namespace tranpluspos
                                 {
                                     case 1:
                                     case 3:
+                                    default:
                                         {
                                             lcAdditionalquery = StringTable.GetString(3059);
-                                            lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+                                            lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
                                             lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2974);
                                             lcBranchquery = StringTable.GetString(2668);
-                                            lcBranchquery = lcBranchquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+                                            lcBranchquery = lcBranchquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
                                             lcBranchquery = lcBranchquery + StringTable.GetString(2974);
 
                                             break;
@@ -202,10 +209,10 @@ namespace tranpluspos
                                     case 2:
                                         {
                                             lcAdditionalquery = StringTable.GetString(3411);
-                                            lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+                                            lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
                                             lcAdditionalquery = lcAdditionalquery + StringTable.GetString(2974);
                                             lcBranchquery = StringTable.GetString(3235);
-                                            lcBranchquery = lcBranchquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+                                            lcBranchquery = lcBranchquery + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
                                             lcBranchquery = lcBranchquery + StringTable.GetString(2974);
 
                                             break;
@@ -268,6 +275,10 @@ namespace tranpluspos
                                         }
 
                                     }
+                                    else
+                                    {
+                                        lcFamilyquery = lcFamilyquery + StringTable.GetString(2297);
+                                    }
 
                                 }
                             }
@@ -278,6 +289,7 @@ namespace tranpluspos
                             {
                                 case 1:
                                 case 3:
+                                default:
                                     {
                                         lcBranchquery = lcBranchquery + StringTable.GetString(3591) + loLdcommon.gcBranchcode + StringTable.GetString(2174);
                                         lcAdditionalquery = lcAdditionalquery + StringTable.GetString(3630) + loLdcommon.gcBranchcode + StringTable.GetString(2174);
@@ -425,7 +437,7 @@ namespace tranpluspos
                                 lcQuery += StringTable.GetString(23784);
                                 lcQuery += StringTable.GetString(217367);
                                 lcQuery += StringTable.GetString(217488);
-                                lcQuery = lcQuery + StringTable.GetString(24143) + loLdcommon.gcUserid + StringTable.GetString(2174);
+                                lcQuery = lcQuery + StringTable.GetString(24143) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
                             }
                             if (tnAngleselection == 4)
                             {
@@ -479,7 +491,7 @@ namespace tranpluspos
                                 lcQuery += StringTable.GetString(23784);
                                 lcQuery += StringTable.GetString(217367);
                                 lcQuery += StringTable.GetString(217488);
-                                lcQuery = lcQuery + StringTable.GetString(24143) + loLdcommon.gcUserid + StringTable.GetString(2174);
+                                lcQuery = lcQuery + StringTable.GetString(24143) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
                             }
                             if (tnAngleselection == 4)
                             {

@@ -88,6 +88,10 @@ namespace tranpluspos
 											lcBranchfilter = lcBranchfilter + StringTable.GetString(2297);
 											break;
 										}
+									} else {
+										lcFobranchfilter = lcFobranchfilter + StringTable.GetString(2297);
+										lcBranchsubfilter = lcBranchsubfilter + StringTable.GetString(2297);
+										lcBranchfilter = lcBranchfilter + StringTable.GetString(2297);
 									}
 								}
 								if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1) {
@@ -117,18 +121,20 @@ namespace tranpluspos
 												lcDearlerfilter = lcDearlerfilter + StringTable.GetString(2297);
 												break;
 											}
+										} else {
+											lcDearlerfilter = lcDearlerfilter + StringTable.GetString(2297);
 										}
 									}
 								}
 							} else {
 								lcBranchsubfilter = StringTable.GetString(2668);
-								lcBranchsubfilter = lcBranchsubfilter + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+								lcBranchsubfilter = lcBranchsubfilter + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
 								lcBranchsubfilter = lcBranchsubfilter + StringTable.GetString(2974);
 								lcFobranchfilter = StringTable.GetString(3059);
-								lcFobranchfilter = lcFobranchfilter + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+								lcFobranchfilter = lcFobranchfilter + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
 								lcFobranchfilter = lcFobranchfilter + StringTable.GetString(2974);
 								lcBranchfilter = StringTable.GetString(223857);
-								lcBranchfilter = lcBranchfilter + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + loLdcommon.gcUserid + StringTable.GetString(2174);
+								lcBranchfilter = lcBranchfilter + StringTable.GetString(2840) + loLdcommon.gcFirmnumber + StringTable.GetString(2913) + EscapeSqlLiteral(loLdcommon.gcUserid) + StringTable.GetString(2174);
 								lcBranchfilter = lcBranchfilter + StringTable.GetString(2974);
 							}
 						} else {

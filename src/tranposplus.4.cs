@@ -253,9 +253,12 @@ namespace tranpluspos
             {
                 // This runs on every path, so the shared data adapter and connection are disposed
                 // and cleared after each call; the caller needs a fresh connection for the next
-                // one.
-                loLdcommon.moDataadapter.Dispose();
+                // one, whose adapter may then be null. The command and transaction are released
+                // here on the error paths too.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
+                loTranslocal?.Dispose();
+                loSqlcmd?.Dispose();
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
             }

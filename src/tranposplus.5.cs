@@ -77,9 +77,9 @@ namespace tranpluspos
                     text3 =
                         text3
                         + StringTable.GetString(254808)
-                        + tcStartclientcode
+                        + EscapeSqlLiteral(tcStartclientcode)
                         + StringTable.GetString(254851)
-                        + tcEndclientcode
+                        + EscapeSqlLiteral(tcEndclientcode)
                         + StringTable.GetString(2174);
                 }
                 if (
@@ -90,9 +90,9 @@ namespace tranpluspos
                     text3 =
                         text3
                         + StringTable.GetString(109903)
-                        + tcStartclientname
+                        + EscapeSqlLiteral(tcStartclientname)
                         + StringTable.GetString(109950)
-                        + tcEndclientname
+                        + EscapeSqlLiteral(tcEndclientname)
                         + StringTable.GetString(2174);
                 }
                 DataTable dataTable2 = new DataTable();
@@ -131,6 +131,10 @@ namespace tranpluspos
                                         text4 += StringTable.GetString(2297);
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    text4 += StringTable.GetString(2297);
                                 }
                                 num++;
                             }
@@ -228,6 +232,10 @@ namespace tranpluspos
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        text5 += StringTable.GetString(2297);
+                                    }
                                     num++;
                                 }
                             }
@@ -240,7 +248,7 @@ namespace tranpluspos
                                 + StringTable.GetString(2840)
                                 + loLdcommon.gcFirmnumber
                                 + StringTable.GetString(2913)
-                                + loLdcommon.gcUserid
+                                + EscapeSqlLiteral(loLdcommon.gcUserid)
                                 + StringTable.GetString(2174);
                             text4 += StringTable.GetString(2974);
                         }

@@ -147,6 +147,9 @@ namespace tranpluspos
                 List<string> loInsclientcode = new List<string>();
                 List<string> loInsstockcode = new List<string>();
                 List<int> loInstransactiontype = new List<int>();
+                List<string> loInsrefnovoucherno = new List<string>();
+                List<string> loInsrefnodebitnotes = new List<string>();
+                List<int> loInstaxmultipliersum = new List<int>();
                 List<long> loDetailvoucherno = new List<long>();
                 List<long> loDetaildocumentno = new List<long>();
                 List<string> loDetailgroupcode = new List<string>();
@@ -261,6 +264,9 @@ namespace tranpluspos
                         loInsclientcode.Add(Convert.ToString(loPositionrow["CLIENTCODE"]));
                         loInsstockcode.Add(Convert.ToString(loPositionrow["STOCKCODE"]));
                         loInstransactiontype.Add(Convert.ToInt32(loPositionrow["TRNSACTIONTYPE"]));
+                        loInsrefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
+                        loInsrefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
+                        loInstaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
                         loGlorefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
                         loGlorefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
                         loGlotaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
@@ -359,6 +365,9 @@ namespace tranpluspos
                         loInsclientcode.Add(Convert.ToString(loPositionrow["CLIENTCODE"]));
                         loInsstockcode.Add(Convert.ToString(loPositionrow["STOCKCODE"]));
                         loInstransactiontype.Add(Convert.ToInt32(loPositionrow["TRNSACTIONTYPE"]));
+                        loInsrefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
+                        loInsrefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
+                        loInstaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
                         loGlorefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
                         loGlorefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
                         loGlotaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
@@ -428,6 +437,9 @@ namespace tranpluspos
                         loInsclientcode.Add(Convert.ToString(loPositionrow["CLIENTCODE"]));
                         loInsstockcode.Add(Convert.ToString(loPositionrow["STOCKCODE"]));
                         loInstransactiontype.Add(Convert.ToInt32(loPositionrow["TRNSACTIONTYPE"]));
+                        loInsrefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
+                        loInsrefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
+                        loInstaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
                         loMatchrefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
                         loMatchrefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
                         loMatchtaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
@@ -512,6 +524,9 @@ namespace tranpluspos
                         loInsclientcode.Add(Convert.ToString(loPositionrow["CLIENTCODE"]));
                         loInsstockcode.Add(Convert.ToString(loPositionrow["STOCKCODE"]));
                         loInstransactiontype.Add(Convert.ToInt32(loPositionrow["TRNSACTIONTYPE"]));
+                        loInsrefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
+                        loInsrefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
+                        loInstaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
                         loMatchrefnovoucherno.Add(Convert.ToString(loPositionrow["GLOREFNOVOUCHERNO"]));
                         loMatchrefnodebitnotes.Add(Convert.ToString(loPositionrow["GLOREFNODEBITNOTES"]));
                         loMatchtaxmultipliersum.Add(Convert.ToInt32(loPositionrow["GLOTAXMULTIPLIERSUM"]));
@@ -706,8 +721,9 @@ namespace tranpluspos
                     lcSql += StringTable.GetString(262944);
                     lcSql += StringTable.GetString(263138);
                     loCmd.CommandText = lcSql;
-                    // The voucher header statement is bound with one element per voucher. Two
-                    // vouchers per position row means half as many as the Detail lines.
+                    // The voucher header statement is bound with one element per voucher, two per
+                    // position row, so its reference values come from the Ins lists, which hold
+                    // one entry per voucher.
                     loCmd.ArrayBindCount = loInsvoucherno.Count;
                     loCmd.Parameters.Clear();
                     glcVoucherno.Value = loInsvoucherno.ToArray();
@@ -720,9 +736,9 @@ namespace tranpluspos
                     glcSource1.Value = loSource.ToArray();
                     glcCashbroker.Value = loCashbroker.ToArray();
                     glcClientcodecs.Value = loClientcodecs.ToArray();
-                    glcRefnovoucherno.Value = loGlorefnovoucherno.ToArray();
-                    glcRefnodebitnotes.Value = loGlorefnodebitnotes.ToArray();
-                    glcTaxmultipliersum.Value = loGlotaxmultipliersum.ToArray();
+                    glcRefnovoucherno.Value = loInsrefnovoucherno.ToArray();
+                    glcRefnodebitnotes.Value = loInsrefnodebitnotes.ToArray();
+                    glcTaxmultipliersum.Value = loInstaxmultipliersum.ToArray();
                     loCmd.Parameters.Add(glcVoucherno);
                     loCmd.Parameters.Add(glcClientcode);
                     loCmd.Parameters.Add(glcTransactiontype);
@@ -1039,8 +1055,9 @@ namespace tranpluspos
             }
             finally
             {
-                // Runs on every exit path, including the early validation returns. The shared
-                // adapter and connection on loLdcommon are always released.
+                // Runs on every exit path, including the early validation returns. The command and
+                // the shared adapter and connection on loLdcommon are always released.
+                loCmd?.Dispose();
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();

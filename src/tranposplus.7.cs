@@ -69,10 +69,11 @@ namespace tranpluspos
                         {
                             lcFohfCondition = " AND A.FOH IN (";
                             // The loop stops at the first blank entry after the current one and
-                            // closes the list there. A non-blank entry adds a comma instead.
+                            // closes the list there, or after the last entry. A non-blank entry
+                            // adds a comma instead.
                             for (int i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
-                                lcFohfCondition = lcFohfCondition + " '" + loLdcommon.gaSubbranchho[i] + "')";
+                                lcFohfCondition = lcFohfCondition + " '" + loLdcommon.gaSubbranchho[i] + "'";
                                 if ((i + 1) <= (loLdcommon.gaSubbranchho.Length - 1))
                                 {
                                     if (!String.IsNullOrEmpty(loLdcommon.gaSubbranchho[i + 1].Trim()))
@@ -84,6 +85,10 @@ namespace tranpluspos
                                         lcFohfCondition += ")";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcFohfCondition += ")";
                                 }
                             }
 
@@ -421,6 +426,7 @@ namespace tranpluspos
                 // carries the file path back to the caller.
                 DataTable pos = new DataTable();
                 lcSqlcmd = StringTable.GetString(248735);
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(pos);
                 // The file name is exchange_booktype_settlement followed by the table suffix, all

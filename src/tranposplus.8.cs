@@ -538,7 +538,7 @@ namespace tranpluspos
 
                         if (loRow1 != null)
                         {
-                            loRow["isin"] = loRow1["cp_xvalue"];
+                            loTable2.Rows[intLoopCounter1]["isin"] = loRow1["cp_xvalue"];
                         }
 
                         // Writes one comma-separated line per loaded row. The fields follow the
@@ -571,14 +571,13 @@ namespace tranpluspos
                 {
                     for (int intLoopCounter1 = loTable2.Rows.Count - 1; intLoopCounter1 >= 0; intLoopCounter1--)
                     {
+                        // Rows without a dependent client id that carry a refno or remks amount are
+                        // kept for the ledger matching below; every other row is dropped.
                         if (Convert.ToDouble(loTable2.Rows[intLoopCounter1]["depclnid"]) == 0)
                         {
-                            if (Convert.ToDouble(loTable2.Rows[intLoopCounter1]["refno"]) == 0)
+                            if (Convert.ToDouble(loTable2.Rows[intLoopCounter1]["refno"]) != 0 || Convert.ToDouble(loTable2.Rows[intLoopCounter1]["remks"]) != 0)
                             {
-                                if (Convert.ToDouble(loTable2.Rows[intLoopCounter1]["remks"]) == 0)
-                                {
-                                    continue;
-                                }
+                                continue;
                             }
                         }
                         //
@@ -626,6 +625,10 @@ namespace tranpluspos
                                             lcbranchqry = lcbranchqry + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcbranchqry = lcbranchqry + ")";
                                     }
                                 }
                             }
@@ -1218,7 +1221,13 @@ namespace tranpluspos
                         //
                         return null;
                     }
-                    //
+                    // The matched lines go to the same output file as a merge, whose path is
+                    // returned in the setup table under pr_filepath.
+                    string psymchfile = lcFilepath + "/tranconversionps04_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement.ToString() + ".txt";
+                    loRow = loParameter.NewRow();
+                    loRow["pr_filepath"] = psymchfile;
+                    loParameter.Rows.Add(loRow);
+                    loStreamwrite = new System.IO.StreamWriter(psymchfile);
 
                     for (int intLoopCounter1 = 0; intLoopCounter1 <= loTable2.Rows.Count - 1; intLoopCounter1++)
                     {
@@ -1274,10 +1283,10 @@ namespace tranpluspos
 
                                 double lnAllocated = 0d;
                                 int lnRowindex = 0;
-                                // The loop runs only while lnAllocated is above lnAmount and there
-                                // are matched rows left. Each pass writes one output line for
+                                // The loop runs until lnAllocated reaches lnAmount or the matched
+                                // rows run out. Each pass writes one output line for
                                 // loFindrow[lnRowindex] and then moves to the next row.
-                                while (lnAmount < lnAllocated && lnRowindex <= loFindrow.Length - 1)
+                                while (lnAllocated != lnAmount && lnRowindex <= loFindrow.Length - 1)
                                 {
                                     double lnPortion = 0d;
                                     // Math.Abs makes a negative stored amount count by its size.
@@ -1488,8 +1497,9 @@ namespace tranpluspos
                 // This finally block runs after every return in the method, both the early error
                 // returns and the normal one. It disposes the shared adapter and connection on
                 // loLdcommon and sets both to null. A caller must therefore give loLdcommon a new
-                // open connection before calling any other method that uses it.
-                loLdcommon.moDataadapter.Dispose();
+                // open connection before calling any other method that uses it, and the adapter
+                // may then be null.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -23,6 +23,7 @@ namespace tranpluspos
         public bool CopyTradeFiletoServer(string tcSymbol, Ldcommon.ldclasslibrary loLdcommon, string tcExchangecode, string tcBooktypecode, int tnVallan, DateTime tdTransactiondate, string tcFilename, string tcParentbroker)
         {
             OracleTransaction loTrans1 = null;
+            OracleCommand foraclecommand = null;
             try
             {
                 // A random prefix keeps uploads from overwriting each other on the server. The
@@ -35,7 +36,7 @@ namespace tranpluspos
                 if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK") { return false; }
 
 
-                OracleCommand foraclecommand = new OracleCommand()
+                foraclecommand = new OracleCommand()
                 {
                     CommandText = "BSE_IBT_NET_SETTLEMENT_NEW.BO_997_1_RELEASEMARGIN_TEST",
                     CommandType = CommandType.StoredProcedure,
@@ -143,7 +144,7 @@ namespace tranpluspos
                 {
                     if (Regex.Match(err.StackTrace, @"\ +at\ ").Index > 0)
                     {
-                        lcLoadposition = Convert.ToString(err.StackTrace.Substring((err.StackTrace.IndexOf(@"\ at", 0) + 6)));
+                        lcLoadposition = Convert.ToString(err.StackTrace.Substring((err.StackTrace.IndexOf("   at ", 0) + 6)));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error in :" + err.Message + System.Environment.NewLine + "Procedure/Function :" + MethodBase.GetCurrentMethod().Name + "Position :" + lcLoadposition;
@@ -151,6 +152,10 @@ namespace tranpluspos
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 loLdcommon.WriteToErrorLog("LDUPDATETRADE", err.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, "");
                 return false;
+            }
+            finally
+            {
+                foraclecommand?.Dispose();
             }
         }
 
